@@ -1,0 +1,7 @@
+namespace LongTermDatabaseService
+{
+    internal class SysPaths
+    {
+        public const string ArchiveLogicDriveConfigFileName = "ArchiveLogicDrive.xml";
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Wires up event storage and the throttling recorder; resolving IEventRecorder builds a
+ * FileExistenceCache that receives the scope's IEventStorage.
+ */
+using Autofac;
+
+namespace gmY7Muds6nR6qpAKN1;
+
+internal class EventModule : Autofac.Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<EventStorage>().As<IEventStorage>().InstancePerLifetimeScope();
+        builder.RegisterType<FileExistenceCache>().As<IEventRecorder>().InstancePerLifetimeScope();
+    }
+}

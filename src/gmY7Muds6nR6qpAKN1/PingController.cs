@@ -1,0 +1,24 @@
+using Microsoft.AspNetCore.Mvc;
+using Security;
+
+namespace gmY7Muds6nR6qpAKN1;
+
+[ApiController]
+[Route("api/v1")]
+public class PingController : ControllerBase
+{
+    private const string ServiceName = "LongTermDatabase";
+
+    [HttpGet("ping")]
+    public IActionResult Ping()
+    {
+        return Ok(ServiceName);
+    }
+
+    [HttpGet("ping-with-auth")]
+    [ApiAccess]
+    public IActionResult PingWithAuth()
+    {
+        return Ok(ServiceName);
+    }
+}

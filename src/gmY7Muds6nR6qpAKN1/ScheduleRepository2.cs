@@ -1,0 +1,32 @@
+using LongTermDatabaseService.Models;
+using Microsoft.EntityFrameworkCore;
+
+namespace gmY7Muds6nR6qpAKN1;
+
+/// <inheritdoc cref="IScheduleRepository2"/>
+internal class ScheduleRepository2 : IScheduleRepository2
+{
+    private readonly ApplicationDbContext _context;
+
+    public ScheduleRepository2(ApplicationDbContext context)
+    {
+        _context = context;
+    }
+
+    public async Task<ScheduleModel> GetScheduleBySystemIdAsync(Guid systemId)
+    {
+        return await _context.Schedule.FirstOrDefaultAsync(schedule => schedule.SystemId.Equals(systemId));
+    }
+
+    public async Task AddScheduleAsync(ScheduleModel schedule)
+    {
+        await _context.Schedule.AddAsync(schedule);
+        await _context.SaveChangesAsync();
+    }
+
+    public async Task Update(ScheduleModel schedule)
+    {
+        _context.Schedule.Update(schedule);
+        await _context.SaveChangesAsync();
+    }
+}

@@ -1,0 +1,142 @@
+using Security;
+using LongTermDatabaseService.Dtos;
+using LongTermDatabaseService.Models;
+using AutoMapper;
+using FluentValidation;
+using Microsoft.AspNetCore.Mvc;
+
+namespace gmY7Muds6nR6qpAKN1
+{
+    [ApiAccess]
+    [ApiController]
+    [Route("api/v1/settings")]
+    public class SettingsController : ControllerBase
+    {
+        private readonly IDriveService _drivesService;
+        private readonly IScheduleService _scheduleService;
+        private readonly IEventStorageSettingsService _eventStorageSettingsService;
+        private readonly ILastSavedEventTimeService _lastSavedEventTimeService;
+        private readonly INotificationSettingsService _notificationSettingsService;
+        private readonly IMapper _mapper;
+        private readonly IEventDatabaseService _eventDbController;
+        private readonly IValidator<UpdateSettingsRequest> _settingsValidator;
+
+        public SettingsController(IDriveService drivesService, IScheduleService scheduleService,
+            IEventStorageSettingsService eventStorageSettingsService, IMapper mapper, IEventDatabaseService eventDbController, IValidator<UpdateSettingsRequest> settingsValidator, ILastSavedEventTimeService lastSavedEventTimeService, INotificationSettingsService notificationSettingsService)
+        {
+            _drivesService = drivesService;
+            _scheduleService = scheduleService;
+            _eventStorageSettingsService = eventStorageSettingsService;
+            _lastSavedEventTimeService = lastSavedEventTimeService;
+            _notificationSettingsService = notificationSettingsService;
+            _mapper = mapper;
+            _eventDbController = eventDbController;
+            _settingsValidator = settingsValidator;
+        }
+
+        [HttpGet("{systemId:guid}/schedule")]
+        public async Task<ActionResult<ScheduleResponse>> GetScheduleAsync(Guid systemId)
+        {
+            var scheduleModel = await _scheduleService.GetScheduleAsync(systemId);
+            var scheduleResponse = _mapper.Map<ScheduleResponse>(scheduleModel);
+            return scheduleResponse;
+        }
+
+        [HttpGet("{systemId:guid}/events")]
+        public async Task<IEnumerable<EventStorageSettingsResponse>> GetEventSettingsAsync(Guid systemId)
+        {
+            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEventStorageSettingsAsync(systemId);
+            var eventStorageSettingsResponses =
+                _mapper.Map<IEnumerable<EventStorageSettingsResponse>>(eventStorageSettingsModels);
+
+            return eventStorageSettingsResponses;
+        }
+
+        [HttpGet("{systemId:guid}")]
+        public async Task<ActionResult<ServiceSettingsResponse>> GetSettingsAsync(Guid systemId)
+        {
+            var settingsResponse = new ServiceSettingsResponse();
+
+            var driveModels = await _drivesService.GetDrivesAsync(systemId);
+            settingsResponse.Drives = _mapper.Map<IEnumerable<DriveResponse>>(driveModels);
+
+            var scheduleModel = await _scheduleService.GetScheduleAsync(systemId);
+            settingsResponse.Schedule = _mapper.Map<ScheduleResponse>(scheduleModel);
+
+            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEventStorageSettingsAsync(systemId);
+            settingsResponse.EventSettings = _mapper.Map<IEnumerable<EventStorageSettingsResponse>>(eventStorageSettingsModels);
+            
+            var notificationSettingsModel = await _notificationSettingsService.GetNotificationSettingsAsync(systemId);
+            settingsResponse.NotificationSettings=_mapper.Map<NotificationSettingsResponse>(notificationSettingsModel);
+
+            return settingsResponse;
+        }
+
+        [HttpGet("{systemId:guid}/last-saved-events-time/{serverId:guid}")]
+        public async Task<IEnumerable<LastSavedEventTimeResponse>> GetLastSavedEventsTimeAsync(Guid systemId,
+            Guid serverId)
+        {
+            var lastSavedEventsTime = await _lastSavedEventTimeService.GetLastSavedEventTimeAsync(systemId, serverId);
+
+            var lastSavedEventTimeResponse =
+                _mapper.Map<IEnumerable<LastSavedEventTimeResponse>>(lastSavedEventsTime);
+
+            return lastSavedEventTimeResponse;
+        }
+
+        [HttpPatch("{systemId:guid}")]
+        public async Task<ActionResult> UpdateSettingsAsync(Guid systemId, [FromBody] UpdateSettingsRequest request, [FromQuery] bool force)
+        {
+            var fluentValidation = await _settingsValidator.ValidateAsync(request);
+            if (!fluentValidation.IsValid)
+            {
+                return BadRequest(fluentValidation.Errors[0].ErrorMessage);
+            }
+
+            var driveModels = _mapper.Map<IEnumerable<DriveModel>>(request.Drives);
+            try
+            {
+                var isAssignedDriveAsync = await _drivesService.IsNotAssignedDriveAsync(systemId, driveModels, force);
+                if (!isAssignedDriveAsync)
+                {
+                    return BadRequest("This driveRole is already assigned to another drive");
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                return Conflict(ex.Message);
+            }
+
+            var scheduleModel = _mapper.Map<ScheduleModel>(request.Schedule);
+            scheduleModel.SystemId = systemId;
+            await _scheduleService.UpdateScheduleAsync(scheduleModel);
+
+            var eventStorageSettingModels =
+                _mapper.Map<IEnumerable<EventStorageSettingsModel>>(request.EventSettings);
+            await _eventStorageSettingsService.UpdateEventStorageSettingsAsync(systemId, eventStorageSettingModels);
+
+            var notificationSettingsModel = _mapper.Map<NotificationSettingsModel>(request.NotificationSettings);
+            await _notificationSettingsService.UpdateNotificationSettingsAsync(systemId,notificationSettingsModel);
+
+            await _eventDbController.UpdateDatabaseListAsync();
+
+            return Ok();
+        }
+
+        [HttpPatch("{systemId:guid}/last-saved-events-time/{serverId:guid}")]
+        public async Task<IActionResult> UpdateLastSavedEventsTimeAsync(Guid systemId, Guid serverId,
+            [FromBody] IEnumerable<LastSavedEventTimeRequest> request)
+        {
+            var lastSavedEventTimeModels =
+                _mapper.Map<IEnumerable<LastSavedEventTimeModel>>(request);
+            foreach (var lastSavedEventTimeModel in lastSavedEventTimeModels)
+            {
+                lastSavedEventTimeModel.ServerId = serverId;
+                lastSavedEventTimeModel.SystemId = systemId;
+                await _lastSavedEventTimeService.UpdateLastSavedEventTimeAsync(lastSavedEventTimeModel);
+            }
+
+            return Ok();
+        }
+    }
+}

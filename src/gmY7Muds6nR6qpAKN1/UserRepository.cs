@@ -1,0 +1,26 @@
+using LongTermDatabaseService.Models;
+using Microsoft.EntityFrameworkCore;
+
+namespace gmY7Muds6nR6qpAKN1;
+
+/// <inheritdoc cref="IEventRepository"/>
+internal class UserRepository : IEventRepository
+{
+    private readonly ApplicationDbContext _context;
+
+    public UserRepository(ApplicationDbContext context)
+    {
+        _context = context;
+    }
+
+    public async Task<UserModel> GetUserByNameAsync(string userName)
+    {
+        return await _context.Users.FirstOrDefaultAsync(u => u.UserName == userName);
+    }
+
+    public async Task Update(UserModel user)
+    {
+        _context.Users.Update(user);
+        await _context.SaveChangesAsync();
+    }
+}
