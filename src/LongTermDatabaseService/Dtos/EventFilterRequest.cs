@@ -51,6 +51,11 @@ namespace LongTermDatabaseService.Dtos
         public int Limit { get; init; }
 
         /// <summary>
+        /// Только события с кадром
+        /// </summary>
+        public bool OnlyWithFrame { get; init; }
+
+        /// <summary>
         /// Данные выходящие за рамки запроса.
         /// Данные в списке ЛЕВУЮ часть относятся к какой-то группе.
         /// Между собой группы данных объеденяются через ИЛИ.

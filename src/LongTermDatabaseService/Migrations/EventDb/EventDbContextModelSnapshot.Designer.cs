@@ -1,3 +1,4 @@
+using LongTermDatabaseService.Database;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using System;
@@ -5,7 +6,7 @@ using System.Text.Json;
 
 #nullable disable
 
-namespace gmY7Muds6nR6qpAKN1
+namespace LongTermDatabaseService.Migrations.EventDb
 {
     [DbContext(typeof(EventDbContext))]
     internal class EventDbContextModelSnapshot : ModelSnapshot

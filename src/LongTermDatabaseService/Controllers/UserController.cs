@@ -1,10 +1,11 @@
-using Security;
+using Services.Common.Authorization;
 using LongTermDatabaseService.Dtos;
+using LongTermDatabaseService.Services;
 using Microsoft.AspNetCore.Mvc;
 
-namespace gmY7Muds6nR6qpAKN1
+namespace LongTermDatabaseService.Controllers
 {
-    [ApiAccess]
+    [BasicAuthorization]
     [ApiController]
     [Route("api/v1")]
     public class UserController : ControllerBase

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace EventFrameStorage
+namespace LongTermDatabaseService.Migrations.ApplicationDb
 {
     /// <inheritdoc />
     public partial class AddSmtpUserNameColumn : Migration

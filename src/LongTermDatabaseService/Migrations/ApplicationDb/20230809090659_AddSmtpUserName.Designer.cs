@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using LongTermDatabaseService.Database;
 using LongTermDatabaseService.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -9,7 +10,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 #nullable disable
 
-namespace EventFrameStorage;
+namespace LongTermDatabaseService.Migrations.ApplicationDb;
 
 [DbContext(typeof(ApplicationDbContext))]
 [Migration("20230809090659_AddSmtpUserName")]

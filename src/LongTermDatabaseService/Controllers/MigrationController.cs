@@ -1,11 +1,11 @@
 using LongTermDatabaseService.Services.Migration;
 using Microsoft.AspNetCore.Mvc;
-using Security;
+using Services.Common.Authorization;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace LongTermDatabaseService.Controllers;
 
 [Route("api/v1/migration")]
-[ApiAccess]
+[BasicAuthorization]
 [ApiController]
 public class MigrationController : ControllerBase
 {

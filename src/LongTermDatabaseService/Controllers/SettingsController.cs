@@ -1,28 +1,31 @@
-using Security;
+using Services.Common.Authorization;
 using LongTermDatabaseService.Dtos;
 using LongTermDatabaseService.Models;
 using AutoMapper;
 using FluentValidation;
+using LongTermDatabaseService.Database;
+using LongTermDatabaseService.Services;
+using LongTermDatabaseService.Services.Schedule;
 using Microsoft.AspNetCore.Mvc;
 
-namespace gmY7Muds6nR6qpAKN1
+namespace LongTermDatabaseService.Controllers
 {
-    [ApiAccess]
+    [BasicAuthorization]
     [ApiController]
     [Route("api/v1/settings")]
     public class SettingsController : ControllerBase
     {
-        private readonly IDriveService _drivesService;
+        private readonly IDrivesService _drivesService;
         private readonly IScheduleService _scheduleService;
         private readonly IEventStorageSettingsService _eventStorageSettingsService;
         private readonly ILastSavedEventTimeService _lastSavedEventTimeService;
         private readonly INotificationSettingsService _notificationSettingsService;
         private readonly IMapper _mapper;
-        private readonly IEventDatabaseService _eventDbController;
+        private readonly IEventDbController _eventDbController;
         private readonly IValidator<UpdateSettingsRequest> _settingsValidator;
 
-        public SettingsController(IDriveService drivesService, IScheduleService scheduleService,
-            IEventStorageSettingsService eventStorageSettingsService, IMapper mapper, IEventDatabaseService eventDbController, IValidator<UpdateSettingsRequest> settingsValidator, ILastSavedEventTimeService lastSavedEventTimeService, INotificationSettingsService notificationSettingsService)
+        public SettingsController(IDrivesService drivesService, IScheduleService scheduleService,
+            IEventStorageSettingsService eventStorageSettingsService, IMapper mapper, IEventDbController eventDbController, IValidator<UpdateSettingsRequest> settingsValidator, ILastSavedEventTimeService lastSavedEventTimeService, INotificationSettingsService notificationSettingsService)
         {
             _drivesService = drivesService;
             _scheduleService = scheduleService;
@@ -45,7 +48,7 @@ namespace gmY7Muds6nR6qpAKN1
         [HttpGet("{systemId:guid}/events")]
         public async Task<IEnumerable<EventStorageSettingsResponse>> GetEventSettingsAsync(Guid systemId)
         {
-            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEventStorageSettingsAsync(systemId);
+            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEnabledSettingsAsync(systemId);
             var eventStorageSettingsResponses =
                 _mapper.Map<IEnumerable<EventStorageSettingsResponse>>(eventStorageSettingsModels);
 
@@ -63,7 +66,7 @@ namespace gmY7Muds6nR6qpAKN1
             var scheduleModel = await _scheduleService.GetScheduleAsync(systemId);
             settingsResponse.Schedule = _mapper.Map<ScheduleResponse>(scheduleModel);
 
-            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEventStorageSettingsAsync(systemId);
+            var eventStorageSettingsModels = await _eventStorageSettingsService.GetEnabledSettingsAsync(systemId);
             settingsResponse.EventSettings = _mapper.Map<IEnumerable<EventStorageSettingsResponse>>(eventStorageSettingsModels);
             
             var notificationSettingsModel = await _notificationSettingsService.GetNotificationSettingsAsync(systemId);
@@ -76,7 +79,7 @@ namespace gmY7Muds6nR6qpAKN1
         public async Task<IEnumerable<LastSavedEventTimeResponse>> GetLastSavedEventsTimeAsync(Guid systemId,
             Guid serverId)
         {
-            var lastSavedEventsTime = await _lastSavedEventTimeService.GetLastSavedEventTimeAsync(systemId, serverId);
+            var lastSavedEventsTime = await _lastSavedEventTimeService.GetLastSavedEventsTimeAsync(systemId, serverId);
 
             var lastSavedEventTimeResponse =
                 _mapper.Map<IEnumerable<LastSavedEventTimeResponse>>(lastSavedEventsTime);
@@ -96,7 +99,7 @@ namespace gmY7Muds6nR6qpAKN1
             var driveModels = _mapper.Map<IEnumerable<DriveModel>>(request.Drives);
             try
             {
-                var isAssignedDriveAsync = await _drivesService.IsNotAssignedDriveAsync(systemId, driveModels, force);
+                var isAssignedDriveAsync = await _drivesService.UpdateDrivesAsync(systemId, driveModels, force);
                 if (!isAssignedDriveAsync)
                 {
                     return BadRequest("This driveRole is already assigned to another drive");
@@ -113,10 +116,10 @@ namespace gmY7Muds6nR6qpAKN1
 
             var eventStorageSettingModels =
                 _mapper.Map<IEnumerable<EventStorageSettingsModel>>(request.EventSettings);
-            await _eventStorageSettingsService.UpdateEventStorageSettingsAsync(systemId, eventStorageSettingModels);
+            await _eventStorageSettingsService.AddOrUpdateSettingsAsync(systemId, eventStorageSettingModels);
 
             var notificationSettingsModel = _mapper.Map<NotificationSettingsModel>(request.NotificationSettings);
-            await _notificationSettingsService.UpdateNotificationSettingsAsync(systemId,notificationSettingsModel);
+            await _notificationSettingsService.AddOrUpdateNotificationSettingsAsync(systemId,notificationSettingsModel);
 
             await _eventDbController.UpdateDatabaseListAsync();
 
@@ -133,7 +136,7 @@ namespace gmY7Muds6nR6qpAKN1
             {
                 lastSavedEventTimeModel.ServerId = serverId;
                 lastSavedEventTimeModel.SystemId = systemId;
-                await _lastSavedEventTimeService.UpdateLastSavedEventTimeAsync(lastSavedEventTimeModel);
+                await _lastSavedEventTimeService.AddOrUpdateLastSavedEventTimeAsync(lastSavedEventTimeModel);
             }
 
             return Ok();

@@ -1,0 +1,10 @@
+namespace LongTermDatabaseService.Database
+{
+    /// <summary>
+    /// Rebuilds the list of event databases from the drives' roles, creating missing ones.
+    /// </summary>
+    public interface IEventDbController
+    {
+        Task UpdateDatabaseListAsync();
+    }
+}

@@ -1,0 +1,10 @@
+using LongTermDatabaseService.Models;
+
+namespace LongTermDatabaseService.Database
+{
+    internal interface IUserRepository
+    {
+        Task<UserModel> GetUserOrDefaultAsync(string userName);
+        Task UpdateAsync(UserModel model);
+    }
+}
