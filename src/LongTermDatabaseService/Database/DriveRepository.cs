@@ -58,7 +58,11 @@ namespace LongTermDatabaseService.Database
         public async Task<List<DriveModel>> GetAsync(Guid systemId) => await _appContext.Drives.Where(drive => drive.SystemId.Equals(systemId)).ToListAsync();
         
         /// <inheritdoc cref="IDriveRepository.GetAsync(IEnumerable{DriveRole})"/>
-        public async Task<List<DriveModel>> GetAsync(IEnumerable<DriveRole> driveRoles) => await _appContext.Drives.Where(drive => driveRoles.Contains(drive.DriveRole)).ToListAsync();
+        /// <remarks>
+        /// Not tracked: the event database list reads it through a context that lives as long as the
+        /// service, and must see the roles stored since.
+        /// </remarks>
+        public async Task<List<DriveModel>> GetAsync(IEnumerable<DriveRole> driveRoles) => await _appContext.Drives.AsNoTracking().Where(drive => driveRoles.Contains(drive.DriveRole)).ToListAsync();
 
         /// <inheritdoc cref="IDriveRepository.GetOrDefaultAsync"/>
         public async Task<DriveModel> GetOrDefaultAsync(Guid systemId, Guid id) => await _appContext.Drives.FirstOrDefaultAsync(drive => drive.Id.Equals(id) && drive.SystemId.Equals(systemId));

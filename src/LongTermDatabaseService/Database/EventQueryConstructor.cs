@@ -121,8 +121,9 @@ namespace LongTermDatabaseService.Database {
                     break;
                 case ArchiveDbDataComparisonTypes.Containing:
                     // Containing matches case-insensitively against the field's text, whatever its
-                    // JSON type.
-                    predicate = predicate.Or(ev => ev.JsonEvent.RootElement.GetProperty(CoreEventElementPropertyName).GetProperty(RawEventElementPropertyName).GetProperty(propertyName).ToString().ToLower().Contains(data.ToString().ToLower()));
+                    // JSON type: GetString translates to PostgreSQL's ->>, which gives any value as
+                    // text.
+                    predicate = predicate.Or(ev => ev.JsonEvent.RootElement.GetProperty(CoreEventElementPropertyName).GetProperty(RawEventElementPropertyName).GetProperty(propertyName).GetString().ToLower().Contains(data.ToString().ToLower()));
                     break;
                 default:
                     // An unknown comparison kind throws rather than being ignored.
