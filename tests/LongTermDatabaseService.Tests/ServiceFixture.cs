@@ -19,6 +19,7 @@ public sealed class ServiceFixture : IDisposable
     private const string ServerConnection = "Host=localhost;Port=5432;Username=postgres;Password=postgres;Pooling=false";
 
     private readonly string _settingsDatabase = "ltdb_test_" + Guid.NewGuid().ToString("N");
+    public string SettingsDatabase => _settingsDatabase;
     private readonly List<string> _mounts = new();
     private Process _process;
 

@@ -3,13 +3,14 @@
  * sends and who receives, the server and mailbox credentials, the message language, and the
  * switches for low free space and sync error alerts with their percentage threshold. Once
  * deserialization finishes, a callback fills in a missing mailbox user name from the sender
- * address. The callback is tied to serializers that invoke OnDeserialized methods; setting the
- * properties directly in code does not run it.
+ * address. System.Text.Json runs the callback through IJsonOnDeserialized; setting the properties
+ * directly in code does not run it.
  */
 using Services.Common.Notifications.Email;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using System.Text.Json.Serialization;
 
 namespace LongTermDatabaseService.Dtos
 {
@@ -17,7 +18,7 @@ namespace LongTermDatabaseService.Dtos
     /// Настройки уведомлений
     /// </summary>
     [Serializable]
-    public class NotificationSettingsRequest
+    public class NotificationSettingsRequest : IJsonOnDeserialized
     {
         /// <summary>
         /// Тип авторизации
@@ -91,5 +92,7 @@ namespace LongTermDatabaseService.Dtos
             // value. If AddressFrom is also null, the user name stays null.
             SmtpUserName ??= AddressFrom;
         }
+
+        void IJsonOnDeserialized.OnDeserialized() => OnDeserializedMethod(default);
     }
 }
