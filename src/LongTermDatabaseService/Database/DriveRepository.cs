@@ -55,7 +55,11 @@ namespace LongTermDatabaseService.Database
         public async Task<List<DriveModel>> GetAsync(IEnumerable<Guid> ids) => await _appContext.Drives.Where(drive => ids.Contains(drive.Id)).ToListAsync();
 
         /// <inheritdoc cref="IDriveRepository.GetAsync(Guid)"/>
-        public async Task<List<DriveModel>> GetAsync(Guid systemId) => await _appContext.Drives.Where(drive => drive.SystemId.Equals(systemId)).ToListAsync();
+        /// <remarks>
+        /// Not tracked: the daily frame removal reads it through a context that lives as long as the
+        /// service, and must see the roles stored since.
+        /// </remarks>
+        public async Task<List<DriveModel>> GetAsync(Guid systemId) => await _appContext.Drives.AsNoTracking().Where(drive => drive.SystemId.Equals(systemId)).ToListAsync();
         
         /// <inheritdoc cref="IDriveRepository.GetAsync(IEnumerable{DriveRole})"/>
         /// <remarks>

@@ -34,8 +34,9 @@ namespace LongTermDatabaseService.Database
         public async Task<IDictionary<Guid, List<EventStorageSettingsModel>>> GetAsync()
         {
             // Loads the rows of every system into memory, so the grouping below runs on the
-            // client, not in SQL.
-            var eventStorageSettings = await _appContext.EventStorageSettings.ToListAsync();
+            // client, not in SQL. Not tracked: the daily removal reads them through a context that
+            // lives as long as the service, and must see the settings stored since.
+            var eventStorageSettings = await _appContext.EventStorageSettings.AsNoTracking().ToListAsync();
             // Rows for systems A, A and B give {A: two rows, B: one row}. A system with no rows
             // gets no key, so lookups need TryGetValue, and an empty table yields an empty
             // dictionary.
