@@ -15,7 +15,7 @@ public class RemovalAndNotificationRulesTests
     /// <summary>
     /// Stands in for the services around the rule under test and records what it is asked to do.
     /// </summary>
-    private class Recorder : IEventStorageSettingsService, IEventRepository, IEventFrameStorage, INotificationSender,
+    internal class Recorder : IEventStorageSettingsService, IEventRepository, IEventFrameStorage, INotificationSender,
         INotificationService, IScheduleService, ILastSavedEventTimeService, INotificationSettingsService, IDrivesService
     {
         public readonly List<(Guid SystemId, Guid EventTypeId, DateTime DeleteToTime)> Deletions = new();

@@ -83,14 +83,6 @@ public class StorageRulesTests
         }
     }
 
-    private class DrivesService : IDrivesService
-    {
-        public List<Drive> Drives = new();
-        public Task<List<Drive>> GetUsedDrivesAsync(Guid systemId) => Task.FromResult(Drives);
-        public Task<List<DriveModel>> GetDrivesAsync(Guid systemId) => throw new NotSupportedException();
-        public Task<bool> UpdateDrivesAsync(Guid systemId, IEnumerable<DriveModel> drives, bool force) => throw new NotSupportedException();
-    }
-
     [Fact]
     public async Task FrameStorageWritesMainAndDuplicateFallsBackToReservedAndReadsAnyCopy()
     {
@@ -99,7 +91,7 @@ public class StorageRulesTests
         // A mount point under a file cannot hold folders, so writing there fails.
         string broken = Path.Combine(root, "file");
         File.WriteAllText(broken, "");
-        var drives = new DrivesService();
+        var drives = new RemovalAndNotificationRulesTests.Recorder();
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
         {
             ["Application:Brand"] = "B", ["Application:AppName"] = "A",
