@@ -107,7 +107,7 @@ public class NotificationsAndRemovalTests
     }
 
     [Fact]
-    public async Task StoringFailureIsMailedAndSettingsThatCannotSendAreLogged()
+    public async Task StoringFailureIsMailedAndSettingsThatCannotSendAreLoggedWhileTheEventsAreStored()
     {
         using var sink = new SmtpSink();
         using var client = _service.CreateClient();
@@ -119,6 +119,7 @@ public class NotificationsAndRemovalTests
         var (noServer, _) = await SystemWithNotificationsAsync(client, Notifications(sink, server: ""));
         Assert.Equal(HttpStatusCode.OK, (await client.PostEventsAsync(noServer, Api.Event(Guid.NewGuid(), DateTime.UtcNow, new { }))).StatusCode);
         Assert.Single(sink.Messages);
+        Assert.Equal(1, (await client.GetJsonAsync($"/api/v1/events/{noServer}")).GetArrayLength());
         Assert.Contains("05C0B2AA-EF18-4A35-BA15-540E8108B067", _service.Output);
     }
 

@@ -132,7 +132,7 @@ public class RemovalAndNotificationRulesTests
     [Fact]
     public async Task EventServiceWarnsOfDrivesWhoseFreeShareIsBelowTheThresholdAndOfSavingFailures()
     {
-        async Task<string[]> Notified(long freeSpace, bool lowSpaceEnabled = true, Exception savingError = null)
+        async Task<string[]> Notified(long freeSpace, bool lowSpaceEnabled = true, Exception savingError = null, EventModel[] events = null)
         {
             var recorder = new Recorder
             {
@@ -141,13 +141,14 @@ public class RemovalAndNotificationRulesTests
                 SavingError = savingError,
             };
             var service = new EventService(recorder, NullLogger<EventService>.Instance, recorder, recorder, recorder, recorder, recorder);
-            await service.AddEventsAsync(Guid.NewGuid(), Guid.NewGuid(), new[] { new EventModel() });
+            await service.AddEventsAsync(Guid.NewGuid(), Guid.NewGuid(), events ?? new[] { new EventModel() });
             return recorder.Notifications.Select(notification => notification.GetBody(false)).ToArray();
         }
 
         Assert.Equal(new[] { "Free space on drives /mnt/a is below 10%." }, await Notified(99));
         Assert.Empty(await Notified(100));
         Assert.Empty(await Notified(0, lowSpaceEnabled: false));
+        Assert.Empty(await Notified(500, events: Array.Empty<EventModel>()));
         Assert.Equal(new[] { new SynchronizationErrorNotification().GetBody(false) }, await Notified(500, savingError: new InvalidOperationException()));
     }
 }

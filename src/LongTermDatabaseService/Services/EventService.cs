@@ -54,19 +54,35 @@ internal class EventService : IEventService
 
         try
         {
-            // The free-space check runs before saving, so a notification failure caught below also
-            // skips the save.
+            // The free-space check runs before saving; a notification that cannot be sent is only
+            // logged, and the events are saved all the same.
             if (shouldSendLowFreeSpaceError)
             {
                 int driveFreeSpaceCriticalPercentage = emailSettings.DriveFreeSpacePercentage;
-                await NotifyAboutLowFreeSpaceIfNeededAsync(systemId, driveFreeSpaceCriticalPercentage, synchronizationPeriod);
+                try
+                {
+                    await NotifyAboutLowFreeSpaceIfNeededAsync(systemId, driveFreeSpaceCriticalPercentage, synchronizationPeriod);
+                }
+                catch (NotificationMessageIncorrectException e)
+                {
+                    _logger.LogError(e, "Error sending notification (FC0AADF3-F874-4F0B-A1A1-A656903C1C18)");
+                }
+                catch (EmailSettingsIncorrectException e)
+                {
+                    _logger.LogError(e, "Error sending notification (05C0B2AA-EF18-4A35-BA15-540E8108B067)");
+                }
             }
 
             await _eventRepository.AddRangeAsync(systemId, events);
 
-            // The newest event by timestamp becomes the last saved time for its event type. An
-            // empty batch makes Last throw, which the general catch handles as a sync error.
+            // The newest event by timestamp becomes the last saved time for its event type; an
+            // empty batch leaves the stored times as they are.
             events = events.OrderBy(ev => ev.Timestamp).ToList();
+            if (!events.Any())
+            {
+                return;
+            }
+
             var lastEvent = events.Last();
             var lastSavedEventTime = new LastSavedEventTimeModel()
             {
@@ -76,14 +92,6 @@ internal class EventService : IEventService
                 SystemId = systemId,
             };
             await _lastSavedEventTimeService.AddOrUpdateLastSavedEventTimeAsync(lastSavedEventTime);
-        }
-        catch (NotificationMessageIncorrectException e)
-        {
-            _logger.LogError(e, "Error sending notification (FC0AADF3-F874-4F0B-A1A1-A656903C1C18)");
-        }
-        catch (EmailSettingsIncorrectException e)
-        {
-            _logger.LogError(e, "Error sending notification (05C0B2AA-EF18-4A35-BA15-540E8108B067)");
         }
         catch (Exception e)
         {
