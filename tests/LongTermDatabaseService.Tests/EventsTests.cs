@@ -148,6 +148,33 @@ public class EventsTests
         Assert.All(events.EnumerateArray(), ev => Assert.Equal(eventType, ev.GetProperty("eventId").GetGuid()));
     }
 
+    [Fact]
+    public async Task EventsStayReadableWhileAPatchRebuildsTheDatabaseList()
+    {
+        var systemId = Guid.NewGuid();
+        string main = _service.MountDrive();
+        using var client = _service.CreateClient();
+        Assert.Equal(HttpStatusCode.OK, (await client.AssignRolesAsync(systemId, (main, 1))).StatusCode);
+        await client.PostEventsAsync(systemId, Api.Event(Guid.NewGuid(), Day, new { n = 1 }));
+
+        var patching = Task.Run(async () =>
+        {
+            for (var patch = 0; patch < 20; patch++)
+                await client.AssignRolesAsync(systemId, (main, 1));
+        });
+        async Task<List<int>> ReadWhilePatchingAsync()
+        {
+            var counts = new List<int>();
+            while (!patching.IsCompleted)
+                counts.Add((await client.GetJsonAsync($"/api/v1/events/{systemId}")).GetArrayLength());
+            return counts;
+        }
+        var reads = await Task.WhenAll(ReadWhilePatchingAsync(), ReadWhilePatchingAsync(), ReadWhilePatchingAsync());
+        await patching;
+
+        Assert.All(reads.SelectMany(counts => counts), count => Assert.Equal(1, count));
+    }
+
     private static async Task<int[]> SearchAsync(HttpClient client, Guid systemId, Dictionary<string, object> filter)
     {
         filter.TryAdd("StartTime", Day);

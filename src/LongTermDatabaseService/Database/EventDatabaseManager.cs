@@ -19,7 +19,7 @@ namespace LongTermDatabaseService.Database {
         private readonly ILogger<EventDatabaseManager> _logger;
         private readonly EventDatabaseCreator _eventDatabaseCreator;
         private readonly IDriveRepository _driveRepository;
-        private readonly ConcurrentBag<EventDatabaseInfo> _eventDbInfos = new ConcurrentBag<EventDatabaseInfo>();
+        private ConcurrentBag<EventDatabaseInfo> _eventDbInfos = new ConcurrentBag<EventDatabaseInfo>();
         private readonly SemaphoreSlim _databaseUpdateLocker = new SemaphoreSlim(1, 1);
 
         public EventDatabaseManager(IDriveRepository driveRepo,
@@ -50,12 +50,12 @@ namespace LongTermDatabaseService.Database {
         }
 
         public async Task UpdateDatabaseListAsync() {
-            // Serialises rebuilds; readers are not locked and may see a partly filled list during
-            // one.
+            // Serialises rebuilds; readers are not locked and go on with the old list until the new
+            // one is complete.
             await _databaseUpdateLocker.WaitAsync();
             try {
                 // The list is rebuilt from scratch, so drives no longer active drop out.
-                _eventDbInfos.Clear();
+                var eventDbInfos = new ConcurrentBag<EventDatabaseInfo>();
 
                 var activeDrives = new List<DriveRole>() {
                     DriveRole.Duplicate, DriveRole.Main, DriveRole.Reserved
@@ -77,8 +77,10 @@ namespace LongTermDatabaseService.Database {
                         DriveRole = drive.DriveRole,
                         SystemId = drive.SystemId
                     };
-                    _eventDbInfos.Add(eventDbInfo);
+                    eventDbInfos.Add(eventDbInfo);
                 }
+
+                _eventDbInfos = eventDbInfos;
             } finally {
                 _databaseUpdateLocker.Release();
             }
