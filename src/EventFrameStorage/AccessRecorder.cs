@@ -38,22 +38,25 @@ public class AccessRecorder(NotificationService notificationService) : ThrottleB
             {
                 var timespan = DateTime.UtcNow - eventPublishTime;
                 if (timespan.TotalHours >= maxHours)
-                    //Update cached event publish time
-                    cachedEvents.TryUpdate(eventName, utcNow, eventPublishTime);
+                {
+                    //Update cached event publish time; another call that updated it first publishes
+                    if (!cachedEvents.TryUpdate(eventName, utcNow, eventPublishTime))
+                        return;
+                }
                 else
                     return;
             }
             else
             {
-                cachedEvents.TryAdd(eventName, utcNow);
+                if (!cachedEvents.TryAdd(eventName, utcNow))
+                    return;
             }
         }
         else
         {
-            var newSet = new ConcurrentDictionary<string, DateTime>();
-            newSet.TryAdd(eventName, utcNow);
-
-            TrackedUsers.TryAdd(userId, newSet);
+            var newSet = TrackedUsers.GetOrAdd(userId, _ => new ConcurrentDictionary<string, DateTime>());
+            if (!newSet.TryAdd(eventName, utcNow))
+                return;
         }
 
         await notificationService.SendAsync(userId, payload);

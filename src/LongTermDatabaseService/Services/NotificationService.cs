@@ -41,20 +41,27 @@ public class NotificationService : INotificationService
                     return;
                 }
 
-                // TryUpdate fails without error if another call changed the value first, but the
-                // notification is still sent.
-                lastNotificationSendingTime.TryUpdate(notificationName, notificationUpdatingTime, lastTimeForNotificationSending);
+                // TryUpdate fails if another call changed the value first; that call sends it.
+                if (!lastNotificationSendingTime.TryUpdate(notificationName, notificationUpdatingTime, lastTimeForNotificationSending))
+                {
+                    return;
+                }
             }
             else
             {
-                lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime);
+                if (!lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime))
+                {
+                    return;
+                }
             }
         }
         else
         {
-            lastNotificationSendingTime = new ConcurrentDictionary<string, DateTime>();
-            lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime);
-            LastNotificationSendingTimeForSystem.TryAdd(systemId, lastNotificationSendingTime);
+            lastNotificationSendingTime = LastNotificationSendingTimeForSystem.GetOrAdd(systemId, _ => new ConcurrentDictionary<string, DateTime>());
+            if (!lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime))
+            {
+                return;
+            }
         }
 
         await _notificationSender.SendNotificationAsync(systemId, notification);
