@@ -51,8 +51,10 @@ public class NotificationsAndRemovalTests
         _service.Stop();
         _service.Start(("TZ", TimeZoneWithMidnightIn(8)));
         using var restarted = _service.CreateClient();
+        string Folder(Guid type, int daysAgo) => Path.Combine(main, StorageFolder, systemId.ToString(), type.ToString(), DateTime.UtcNow.AddDays(-daysAgo).ToString("yyyy-MM-dd"));
         int[] stored = null;
-        for (var attempt = 0; attempt < 90 && stored?.Length != 2; attempt++)
+        // Events are removed before frames, so both are waited for.
+        for (var attempt = 0; attempt < 90 && (stored?.Length != 2 || Directory.Exists(Folder(removed, 5))); attempt++)
         {
             await Task.Delay(1000);
             stored = (await restarted.GetJsonAsync($"/api/v1/events/{systemId}")).EnumerateArray()
@@ -60,7 +62,6 @@ public class NotificationsAndRemovalTests
         }
 
         Assert.Equal(new[] { 3, 2 }, stored);
-        string Folder(Guid type, int daysAgo) => Path.Combine(main, StorageFolder, systemId.ToString(), type.ToString(), DateTime.UtcNow.AddDays(-daysAgo).ToString("yyyy-MM-dd"));
         Assert.Equal((false, true, true), (Directory.Exists(Folder(removed, 5)), Directory.Exists(Folder(removed, 0)), Directory.Exists(Folder(kept, 5))));
     }
 
