@@ -4,7 +4,7 @@
  */
 using Autofac;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 internal class EventModule : Autofac.Module
 {

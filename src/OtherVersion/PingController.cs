@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Security;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 [ApiController]
 [Route("api/v1")]

@@ -7,7 +7,7 @@ using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Serilog;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 /// <summary>
 /// Host builder extensions for autofac, serilog and running on different platforms

@@ -2,7 +2,7 @@
  * Removes old events and frames once a day, starting at the next local midnight and then on a
  * one-day timer until the host stops.
  */
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 internal class EventCleanupService(
     ILogger<EventCleanupService> logger,

@@ -5,7 +5,7 @@
  */
 using System.Collections.Concurrent;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 public class FileExistenceCache(IEventStorage eventStorage) :
     IEventRecorder

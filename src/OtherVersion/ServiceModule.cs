@@ -5,7 +5,7 @@
  */
 using Autofac;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 internal class ServiceModule : Autofac.Module
 {

@@ -9,7 +9,7 @@ using Npgsql;
 using Security;
 using Services.Common;
 
-namespace gmY7Muds6nR6qpAKN1
+namespace OtherVersion
 {
     internal class DatabaseProvisioner
     {

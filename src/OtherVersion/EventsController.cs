@@ -8,7 +8,7 @@ using LongTermDatabaseService.Models;
 using Microsoft.AspNetCore.Mvc;
 using Security;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 [ApiController]
 [Route("api/v1/events")]

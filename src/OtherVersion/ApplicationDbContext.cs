@@ -6,7 +6,7 @@
 using LongTermDatabaseService.Models;
 using Microsoft.EntityFrameworkCore;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 internal class ApplicationDbContext : DbContext
 {

@@ -1,6 +1,6 @@
 using LongTermDatabaseService.EventFrame;
 
-namespace gmY7Muds6nR6qpAKN1
+namespace OtherVersion
 {
     public interface IEventFrameStore
     {

@@ -1,7 +1,7 @@
 using LongTermDatabaseService.Models;
 using Microsoft.EntityFrameworkCore;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 /// <inheritdoc cref="IEventRepository"/>
 internal class UserRepository : IEventRepository

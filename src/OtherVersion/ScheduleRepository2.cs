@@ -1,7 +1,7 @@
 using LongTermDatabaseService.Models;
 using Microsoft.EntityFrameworkCore;
 
-namespace gmY7Muds6nR6qpAKN1;
+namespace OtherVersion;
 
 /// <inheritdoc cref="IScheduleRepository2"/>
 internal class ScheduleRepository2 : IScheduleRepository2
