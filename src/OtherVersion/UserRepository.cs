@@ -3,8 +3,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace OtherVersion;
 
-/// <inheritdoc cref="IEventRepository"/>
-internal class UserRepository : IEventRepository
+/// <inheritdoc cref="IUserRepository"/>
+internal class UserRepository : IUserRepository
 {
     private readonly ApplicationDbContext _context;
 

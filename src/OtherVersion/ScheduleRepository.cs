@@ -3,12 +3,12 @@ using Microsoft.EntityFrameworkCore;
 
 namespace OtherVersion;
 
-/// <inheritdoc cref="IScheduleRepository2"/>
-internal class ScheduleRepository2 : IScheduleRepository2
+/// <inheritdoc cref="IScheduleRepository"/>
+internal class ScheduleRepository : IScheduleRepository
 {
     private readonly ApplicationDbContext _context;
 
-    public ScheduleRepository2(ApplicationDbContext context)
+    public ScheduleRepository(ApplicationDbContext context)
     {
         _context = context;
     }
