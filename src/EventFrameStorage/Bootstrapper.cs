@@ -7,6 +7,8 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Serilog;
+using Services.Common;
+using Services.Common.Windows;
 
 namespace EventFrameStorage;
 
@@ -24,15 +26,12 @@ internal class Bootstrapper
         var builder = WebApplication.CreateBuilder(options);
         builder.Configuration.AddJsonFile("appsettings.serilog.json", false)
             .AddEnvironmentVariables();
-        ConfigurationValidation.SettingChecks.ValidateSetting(
-            ConfigurationValidation.SettingChecks.ValidateSetting(
-                ConfigurationValidation.SettingChecks.ValidateSetting(
-                    ConfigurationValidation.SettingChecks.ValidateSetting(
-                        ConfigurationValidation.SettingChecks.ValidateSetting(builder.Configuration, "Application:Brand"),
-                        "Application:AppName"),
-                    "AlwaysRedirectToHttps"),
-                "ConnectionStrings:DefaultConnectionString"),
-            "ConnectionStrings:ConnectionStringWithDatabasePlaceholder");
+        builder.Configuration
+            .MustContainField("Application:Brand")
+            .MustContainField("Application:AppName")
+            .MustContainField("AlwaysRedirectToHttps")
+            .MustContainField("ConnectionStrings:DefaultConnectionString")
+            .MustContainField("ConnectionStrings:ConnectionStringWithDatabasePlaceholder");
 
         //we are going to need these to determine how to start the service on runtime
         var brand = builder.Configuration["Application:Brand"];
@@ -43,12 +42,12 @@ internal class Bootstrapper
 
         if (args.Length > 0)
         {
-            var installer = new ConfigurationValidation.CommandRunner(brand + appName);
-            installer.Run(args);
+            var installer = new WindowsServiceManager(brand + appName);
+            installer.Start(args);
             return;
         }
 
-        ConfigurationValidation.BrandingSetup.ApplyBranding(brand, appName);
+        Logger.ConfigureLoggerFolder(brand, appName);
 
         //Configure Autofac as Inversion of control container
         builder.Host.UseAutofacContainer();

@@ -6,8 +6,8 @@ using LongTermDatabaseService.Models;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Npgsql;
-using Security;
 using Services.Common;
+using Services.Common.Utils;
 
 namespace OtherVersion
 {
@@ -16,9 +16,9 @@ namespace OtherVersion
         private readonly IConfiguration configuration;
         private readonly string connectionString;
         private readonly ILogger logger;
-        private readonly CommandRunner commandRunner;
+        private readonly IProcessService commandRunner;
 
-        public DatabaseProvisioner(IConfiguration configuration, CommandRunner commandRunner, ILogger logger)
+        public DatabaseProvisioner(IConfiguration configuration, IProcessService commandRunner, ILogger logger)
         {
             this.configuration = configuration;
             this.logger = logger;
@@ -144,7 +144,7 @@ namespace OtherVersion
         {
             var owner = userName + ":" + userName;
             var arguments = "-R " + owner + " \"" + directoryPath.Replace("\"", "\\\"") + "\"";
-            commandRunner.Run("chown", arguments, 2000, out _);
+            commandRunner.LaunchProcessSilently("chown", arguments, 2000, out _);
         }
 
         private static string QuoteIdentifier(string name)

@@ -6,13 +6,13 @@ using LongTermDatabaseService.Dtos;
 using LongTermDatabaseService.EventFrame;
 using LongTermDatabaseService.Models;
 using Microsoft.AspNetCore.Mvc;
-using Security;
+using Services.Common.Authorization;
 
 namespace OtherVersion;
 
 [ApiController]
 [Route("api/v1/events")]
-[ApiAccess]
+[BasicAuthorization]
 public class EventsController : ControllerBase
 {
     private readonly IValidator<IEnumerable<EventRequest>> _eventRequestValidator;

@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
-using Security;
+using Services.Common.Authorization;
 
 namespace OtherVersion;
 
@@ -16,7 +16,7 @@ public class PingController : ControllerBase
     }
 
     [HttpGet("ping-with-auth")]
-    [ApiAccess]
+    [BasicAuthorization]
     public IActionResult PingWithAuth()
     {
         return Ok(ServiceName);
