@@ -1,6 +1,6 @@
 /*
- * Stores and fetches event frame files on the drives the repository returns for an event id, under
- * mount, app folder, event id, event type id, date and frame id. Saving writes to the main and
+ * Stores and fetches event frame files on the drives the repository returns for a system, under
+ * mount, app folder, system id, event type id, date and frame id. Saving writes to the main and
  * duplicate drives, and uses the reserve drive only when both fail. Reading tries each drive in
  * turn and returns the first file found. Cleanup deletes date folders older than a cutoff on every
  * drive. All three methods build paths with BuildFramePath, so they agree on the folder layout.
@@ -25,13 +25,13 @@ internal class DriveEventStorage(
     private readonly string _appFolderName = configuration.GetValue<string>("Application:Brand")! 
                                          + configuration.GetValue<string>("Application:AppName")!;
 
-    public async Task<byte[]?> ReadEventFrameAsync(Guid eventId, EventModel eventModel)
+    public async Task<byte[]?> ReadEventFrameAsync(Guid systemId, EventModel eventModel)
     {
-        var drives = await _drives.M4BIni7nVy(eventId).ConfigureAwait(false);
+        var drives = await _drives.GetUsedDrivesAsync(systemId).ConfigureAwait(false);
         
         foreach (var drive in drives)
         {
-            var eventPath = BuildFramePath(drive.MountPoint, eventId, eventModel.EventId, eventModel.Timestamp, eventModel.Id);
+            var eventPath = BuildFramePath(drive.MountPoint, systemId, eventModel.EventId, eventModel.Timestamp, eventModel.Id);
 
             try
             {
@@ -59,9 +59,9 @@ internal class DriveEventStorage(
         return null;
     }
 
-    public async Task SaveEventFrameAsync(Guid eventId, EventWithFrame eventWithFrame)
+    public async Task SaveEventFrameAsync(Guid systemId, EventWithFrame eventWithFrame)
     {
-        var drives = await _drives.M4BIni7nVy(eventId).ConfigureAwait(false);
+        var drives = await _drives.GetUsedDrivesAsync(systemId).ConfigureAwait(false);
 
         var mainDrive = drives.FirstOrDefault(drive => drive.DriveRole == DriveRole.Main);
         var duplicateDrive = drives.FirstOrDefault(drive => drive.DriveRole == DriveRole.Duplicate);
@@ -70,29 +70,29 @@ internal class DriveEventStorage(
         // Main and duplicate are both written whatever the other's result, so a frame normally
         // exists twice. A missing role gives a null drive, which WriteFrameAsync reports as a
         // failed write.
-        var mainResult = await WriteFrameAsync(mainDrive!, eventId, eventWithFrame).ConfigureAwait(false); 
-        var duplicateResult = await WriteFrameAsync(duplicateDrive!, eventId, eventWithFrame).ConfigureAwait(false);
+        var mainResult = await WriteFrameAsync(mainDrive!, systemId, eventWithFrame).ConfigureAwait(false); 
+        var duplicateResult = await WriteFrameAsync(duplicateDrive!, systemId, eventWithFrame).ConfigureAwait(false);
 
         // If main fails but duplicate succeeds, nothing more is written and no exception is
         // raised.
         if (!mainResult && !duplicateResult)
         {
-            var reservedResult = await WriteFrameAsync(reserveDrive!, eventId, eventWithFrame).ConfigureAwait(false);
+            var reservedResult = await WriteFrameAsync(reserveDrive!, systemId, eventWithFrame).ConfigureAwait(false);
             
             if (!reservedResult)
             {
-                throw new MigrationException("Failed to save event frame");
+                throw new EventSavingException("Failed to save event frame");
             }
         }
     }
     
-    public async Task CleanupOldFramesAsync(Guid eventId, Guid eventTypeId, DateTime dateTime)
+    public async Task CleanupOldFramesAsync(Guid systemId, Guid eventTypeId, DateTime dateTime)
     {
-        var drives = await _drives.M4BIni7nVy(eventId).ConfigureAwait(false);
+        var drives = await _drives.GetUsedDrivesAsync(systemId).ConfigureAwait(false);
 
         foreach (var drive in drives)
         {
-            var folder = BuildFramePath(drive.MountPoint, eventId, eventTypeId);
+            var folder = BuildFramePath(drive.MountPoint, systemId, eventTypeId);
             
             if (Directory.Exists(folder))
             {
@@ -121,11 +121,11 @@ internal class DriveEventStorage(
         }
     }
 
-    private string BuildFramePath(string mount, Guid brand, Guid eventTypeId, DateTime? date = null, Guid? eventId = null)
+    private string BuildFramePath(string mount, Guid systemId, Guid eventTypeId, DateTime? date = null, Guid? eventId = null)
     {
         // Each optional argument adds one level: without a date this returns the event type folder
         // that cleanup scans, and without eventId it returns the date folder that a write creates.
-        var folder = Path.Combine(mount, _appFolderName, brand.ToString(), eventTypeId.ToString());
+        var folder = Path.Combine(mount, _appFolderName, systemId.ToString(), eventTypeId.ToString());
 
         if (!date.HasValue)
         {
@@ -145,7 +145,7 @@ internal class DriveEventStorage(
         return folder;
     }
     
-    private async Task<bool> WriteFrameAsync(DriveEntry drive, Guid eventTypeId, EventWithFrame eventWithFrame)
+    private async Task<bool> WriteFrameAsync(DriveEntry drive, Guid systemId, EventWithFrame eventWithFrame)
     {
          // A null drive counts as a failed write, so the caller can fall back to the next role.
          if (drive == null)
@@ -155,7 +155,7 @@ internal class DriveEventStorage(
         
         try
         {
-            var folder = BuildFramePath(drive.MountPoint, eventTypeId, eventWithFrame.EventId, eventWithFrame.Timestamp);
+            var folder = BuildFramePath(drive.MountPoint, systemId, eventWithFrame.EventId, eventWithFrame.Timestamp);
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);

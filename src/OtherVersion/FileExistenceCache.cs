@@ -68,8 +68,8 @@ public class FileExistenceCache(IEventStorage eventStorage) :
     /// <param name="channelId">Guid</param>
     public void ForgetChannel(Guid channelId)
     {
-        bool removed = _driveFileStatusCheckMap.TryGetValue(channelId, out _);
-        if (!removed)
+        bool tracked = _driveFileStatusCheckMap.TryGetValue(channelId, out _);
+        if (!tracked)
         {
             return;
         }

@@ -5,6 +5,6 @@ namespace OtherVersion
     public interface IEventFrameStore
     {
         Task SaveEventFrames(Guid systemId, IEnumerable<EventWithFrame> eventWithFrames);
-        Task<(bool isOk, byte[] data)> GetFrameData(Guid systemId, Guid cameraId, Guid serverId, DateTime startTimeKey);
+        Task<(bool isOk, byte[] data)> GetFrameData(Guid systemId, Guid eventId, Guid channelId, DateTime eventTime);
     }
 }

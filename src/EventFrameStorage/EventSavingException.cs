@@ -5,9 +5,9 @@ using System;
 
 namespace EventFrameStorage;
 
-public class MigrationException : Exception
+public class EventSavingException : Exception
 {
-    public MigrationException(string message) : base(message)
+    public EventSavingException(string message) : base(message)
     {
     }
 }
