@@ -7,6 +7,6 @@ namespace LongTermDatabaseService.Database
         Task UpdateAsync(LastSavedEventTimeModel lastSavedEventsTime);
         Task AddAsync(LastSavedEventTimeModel lastSavedEventsTime);
         Task<IEnumerable<LastSavedEventTimeModel>> GetAsync(Guid systemId, Guid serverId);
-        Task<LastSavedEventTimeModel> GetOrDefaultAsync(Guid systemId, Guid serverId, Guid eventId);
+        Task<LastSavedEventTimeModel> GetOrDefaultAsync(Guid systemId, Guid serverId, Guid eventTypeId);
     }
 }

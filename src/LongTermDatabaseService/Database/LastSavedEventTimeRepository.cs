@@ -33,27 +33,20 @@ namespace LongTermDatabaseService.Database
         /// </summary>
         public async Task<IEnumerable<LastSavedEventTimeModel>> GetAsync( Guid systemId,
                                                                           Guid serverId ) {
-            var isNeeded = await _appContext.LastSavedEventsTime
+            return await _appContext.LastSavedEventsTime
                 .Where( lastSavedEventTime => lastSavedEventTime.SystemId.Equals( systemId ) &&
                                               lastSavedEventTime.ServerId.Equals( serverId ) )
                 .ToListAsync();
-
-            return isNeeded;
         }
 
-        /// <summary>
-        /// Here eventId is matched against EventTypeId, not an event instance id.
-        /// </summary>
         public async Task<LastSavedEventTimeModel?> GetOrDefaultAsync( Guid systemId,
                                                                        Guid serverId,
-                                                                       Guid eventId ) {
-            var isNeeded = await _appContext.LastSavedEventsTime
+                                                                       Guid eventTypeId ) {
+            return await _appContext.LastSavedEventsTime
                 .FirstOrDefaultAsync(
                                      lastSavedEventTime => lastSavedEventTime.SystemId.Equals( systemId ) &&
                                                            lastSavedEventTime.ServerId.Equals( serverId ) &&
-                                                           lastSavedEventTime.EventTypeId.Equals( eventId ) );
-
-            return isNeeded;
+                                                           lastSavedEventTime.EventTypeId.Equals( eventTypeId ) );
         }
     }
 }

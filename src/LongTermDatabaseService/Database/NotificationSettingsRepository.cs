@@ -19,10 +19,8 @@ namespace LongTermDatabaseService.Database
         /// Returns null when the system has no settings yet; the caller decides whether to add.
         /// </summary>
         public async Task<NotificationSettingsModel?> GetOrDefaultAsync( Guid systemId ) {
-            var isNeeded = await _appContext.NotificationSettings
+            return await _appContext.NotificationSettings
                 .FirstOrDefaultAsync( s => s.SystemId.Equals( systemId ) );
-
-            return isNeeded;
         }
 
         public void Update( NotificationSettingsModel notificationSettings ) {

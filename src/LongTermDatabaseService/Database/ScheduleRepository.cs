@@ -18,10 +18,8 @@ namespace LongTermDatabaseService.Database
         /// Null means the system has no schedule yet.
         /// </summary>
         public async Task<ScheduleModel?> GetOrDefaultAsync( Guid systemId ) {
-            var isNeeded = await _appContext.Schedule
+            return await _appContext.Schedule
                 .FirstOrDefaultAsync( schedule => schedule.SystemId.Equals( systemId ) );
-
-            return isNeeded;
         }
 
         public async Task AddAsync( ScheduleModel schedule ) {
