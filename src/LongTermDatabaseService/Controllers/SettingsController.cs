@@ -90,17 +90,17 @@ namespace LongTermDatabaseService.Controllers
         [HttpPatch("{systemId:guid}")]
         public async Task<ActionResult> UpdateSettingsAsync(Guid systemId, [FromBody] UpdateSettingsRequest request, [FromQuery] bool force)
         {
-            var fluentValidation = await _settingsValidator.ValidateAsync(request);
-            if (!fluentValidation.IsValid)
+            var validationResult = await _settingsValidator.ValidateAsync(request);
+            if (!validationResult.IsValid)
             {
-                return BadRequest(fluentValidation.Errors[0].ErrorMessage);
+                return BadRequest(validationResult.Errors[0].ErrorMessage);
             }
 
             var driveModels = _mapper.Map<IEnumerable<DriveModel>>(request.Drives);
             try
             {
-                var isAssignedDriveAsync = await _drivesService.UpdateDrivesAsync(systemId, driveModels, force);
-                if (!isAssignedDriveAsync)
+                var isDrivesUpdated = await _drivesService.UpdateDrivesAsync(systemId, driveModels, force);
+                if (!isDrivesUpdated)
                 {
                     return BadRequest("This driveRole is already assigned to another drive");
                 }

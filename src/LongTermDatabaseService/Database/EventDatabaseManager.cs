@@ -57,13 +57,13 @@ namespace LongTermDatabaseService.Database {
                 // The list is rebuilt from scratch, so drives no longer active drop out.
                 var eventDbInfos = new ConcurrentBag<EventDatabaseInfo>();
 
-                var activeDrives = new List<DriveRole>() {
+                var activeDriveRoles = new List<DriveRole>() {
                     DriveRole.Duplicate, DriveRole.Main, DriveRole.Reserved
                 };
 
-                var activeMainAndDuplicateDrives = await _driveRepository.GetAsync(activeDrives);
+                var activeDrives = await _driveRepository.GetAsync(activeDriveRoles);
 
-                foreach (var drive in activeMainAndDuplicateDrives) {
+                foreach (var drive in activeDrives) {
                     string databaseName = EventDatabaseUtils.GetShortDatabaseName(drive.Id, drive.SystemId);
 
                     bool isDbExists = await _eventDatabaseCreator.TryCreateDatabaseIfNeededAsync(drive, databaseName);

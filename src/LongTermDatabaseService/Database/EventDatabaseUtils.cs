@@ -9,8 +9,8 @@ namespace LongTermDatabaseService.Database {
         /// </summary>
         public static string GetShortDatabaseName(Guid driveId, Guid systemId) {
             var driveBytes = driveId.ToByteArray();
-            var systemByes = systemId.ToByteArray();
-            var allIdBytes = driveBytes.Concat(systemByes).ToArray();
+            var systemBytes = systemId.ToByteArray();
+            var allIdBytes = driveBytes.Concat(systemBytes).ToArray();
             var encodedSysDriveId = Convert.ToBase64String(allIdBytes);
 
             string databaseName = "event_db_" + encodedSysDriveId;

@@ -40,11 +40,11 @@ namespace LongTermDatabaseService.Database
             var databaseName = databaseInfo.DatabaseName;
             try
             {
-                string connectionStringWithMountPoint = _configuration.GetConnectionString("ConnectionStringWithDatabasePlaceholder");
+                string connectionStringWithDatabasePlaceholder = _configuration.GetConnectionString("ConnectionStringWithDatabasePlaceholder");
                 // string.Format puts the name in place of {0}: a template ending "Database={0}"
                 // with the name "events_a" gives "Database=events_a". A null template throws, and
                 // the catch below handles it.
-                string connectionString = string.Format(connectionStringWithMountPoint, databaseName);
+                string connectionString = string.Format(connectionStringWithDatabasePlaceholder, databaseName);
 
                 var optionsBuilder = new DbContextOptionsBuilder<EventDbContext>();
                 optionsBuilder.UseNpgsql(connectionString);

@@ -64,8 +64,8 @@ internal class DrivesService : IDrivesService
 
         foreach (var driveToPatch in drives)
         {
-            var add = requestDrives.First(d => d.Id == driveToPatch.Id);
-            driveToPatch.DriveRole = add.DriveRole;
+            var requestDrive = requestDrives.First(d => d.Id == driveToPatch.Id);
+            driveToPatch.DriveRole = requestDrive.DriveRole;
             driveToPatch.SystemId = systemId;
         }
 
@@ -111,8 +111,8 @@ internal class DrivesService : IDrivesService
         foreach (var drive in drivesToPatch)
         {
             var driveModel = await _driveRepository.GetOrDefaultAsync(systemId, drive.Id);
-            var isDriveExistsButRoleNone = driveModel == null || (drive.DriveRole == DriveRole.None);
-            if (isDriveExistsButRoleNone)
+            var isUnknownOrSetToNone = driveModel == null || (drive.DriveRole == DriveRole.None);
+            if (isUnknownOrSetToNone)
             {
                 continue;
             }

@@ -129,8 +129,8 @@ internal class EventService : IEventService
         var lowFreeSpaceDrives = new List<string>();
         foreach (var drive in usedDrives)
         {
-            long freeSpaceSpacePercentage = 100 * drive.FreeSpace / drive.TotalSpace;
-            if (freeSpaceSpacePercentage < driveFreeSpaceCriticalPercentage)
+            long freeSpacePercentage = 100 * drive.FreeSpace / drive.TotalSpace;
+            if (freeSpacePercentage < driveFreeSpaceCriticalPercentage)
                 lowFreeSpaceDrives.Add(drive.MountPoint);
         }
         if (lowFreeSpaceDrives.Any())

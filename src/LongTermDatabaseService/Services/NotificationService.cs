@@ -28,10 +28,10 @@ public class NotificationService : INotificationService
         // than the sync period alone.
         var notificationUpdatingTime = DateTime.UtcNow - _sendTimeDelta;
         
-        var isAnyNotificationSentForThisSystem = LastNotificationSendingTimeForSystem.TryGetValue(systemId, out var lastNotificationSendingTime);
+        var isAnyNotificationSentForThisSystem = LastNotificationSendingTimeForSystem.TryGetValue(systemId, out var lastSendingTimes);
         if (isAnyNotificationSentForThisSystem)
         {
-            var isNotificationWasSentEarlier = lastNotificationSendingTime.TryGetValue(notificationName, out var lastTimeForNotificationSending);
+            var isNotificationWasSentEarlier = lastSendingTimes.TryGetValue(notificationName, out var lastTimeForNotificationSending);
             if (isNotificationWasSentEarlier)
             {
                 // A period of 0 or less never suppresses anything.
@@ -42,14 +42,14 @@ public class NotificationService : INotificationService
                 }
 
                 // TryUpdate fails if another call changed the value first; that call sends it.
-                if (!lastNotificationSendingTime.TryUpdate(notificationName, notificationUpdatingTime, lastTimeForNotificationSending))
+                if (!lastSendingTimes.TryUpdate(notificationName, notificationUpdatingTime, lastTimeForNotificationSending))
                 {
                     return;
                 }
             }
             else
             {
-                if (!lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime))
+                if (!lastSendingTimes.TryAdd(notificationName, notificationUpdatingTime))
                 {
                     return;
                 }
@@ -57,8 +57,8 @@ public class NotificationService : INotificationService
         }
         else
         {
-            lastNotificationSendingTime = LastNotificationSendingTimeForSystem.GetOrAdd(systemId, _ => new ConcurrentDictionary<string, DateTime>());
-            if (!lastNotificationSendingTime.TryAdd(notificationName, notificationUpdatingTime))
+            lastSendingTimes = LastNotificationSendingTimeForSystem.GetOrAdd(systemId, _ => new ConcurrentDictionary<string, DateTime>());
+            if (!lastSendingTimes.TryAdd(notificationName, notificationUpdatingTime))
             {
                 return;
             }
