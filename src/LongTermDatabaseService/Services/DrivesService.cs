@@ -118,7 +118,7 @@ internal class DrivesService : IDrivesService
             }
 
             // A missing Application:Brand value leaves the folder name as just "Archive".
-            var archiveFilePath = Path.Combine(driveModel.MountPoint, brandName + "Archive", "ArchiveLogicDrive.xml");
+            var archiveFilePath = Path.Combine(driveModel.MountPoint, brandName + "Archive", SysPaths.ArchiveLogicDriveConfigFileName);
 
             if (!File.Exists(archiveFilePath))
             {
