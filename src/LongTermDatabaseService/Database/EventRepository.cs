@@ -64,7 +64,7 @@ namespace LongTermDatabaseService.Database
             // batch; one success is enough to skip the reserve.
             foreach ( var context in availableDbContexts ) {
                 try {
-                    await context!.Events.AddRangeAsync( events );
+                    await context.Events.AddRangeAsync( events );
                     await context.SaveChangesAsync();
                     isEventsSaved = true;
                 }
